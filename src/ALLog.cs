@@ -164,7 +164,16 @@ namespace BranoVex
 
 		public static void Debug(String message, params object[] parameters)
 		{	
-			
+			if(logLevel >= Level.DEBUG)
+			{
+				if (Printer == null) return;
+				try
+				{
+					Printer.D(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
+				}catch(Exception){
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+                }
+			}
 		}
 
 		public static void Info(String message, params object[] parameters)

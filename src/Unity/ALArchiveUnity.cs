@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.IO.Compression;
 using BranoVex.IO.Compression;
 using UnityEngine;
 

@@ -108,14 +108,14 @@ namespace BranoVex.Unity
             {
                 ALLog.Info("Using In-Memory DB.");
                 this.archive = new global::BranoVex.Unity.ALArchiveUnityMemDB();
-                this.aldbFactory = new global::BranoVex.Unity.ALDBFactoryMem();
+                this.aldbFactory = new global::BranoVex.ALDBFactoryMem();
 
             }
             else
             {
                 ALLog.Info("Using Sqlite DB.");
 				this.archive = new global::BranoVex.Unity.ALArchiveUnity();
-                this.aldbFactory = new global::BranoVex.Unity.ALDBFactorySQLite();
+                this.aldbFactory = new global::BranoVex.ALDBFactorySQLite();
             }
 
         }
