@@ -1,6 +1,6 @@
 // Does Unity's part on the stand-in engine: starts Zallezo with the Setting=Value arguments, builds a small scene
 // whose texts AutoTranslate translates, prints them, then runs the remaining arguments:
-// "language <iso>" (Zallezo.SetLanguage) and "count <n>" (Zallezo.GetQuantityString of "apples").
+// "language <iso>" (Zallezo.SetLanguage), "count <n>" (Zallezo.GetQuantityString of "apples") and "update" (Zallezo.Update).
 using System;
 using System.Collections.Generic;
 using BranoVex;
@@ -46,6 +46,10 @@ for (int i = 0; i < commands.Count; i++)
         case "count":
             int count = int.Parse(commands[++i]);
             Console.WriteLine("apples x" + count + ": " + Zallezo.GetQuantityString("apples", count, "apples"));
+            break;
+        case "update":
+            Console.WriteLine("Update: " + Zallezo.Update());
+            PrintTexts();
             break;
         default:
             Console.WriteLine("Unknown command: " + commands[i]);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using UnityEngine;
 using BranoVex.Unity;
 
@@ -83,6 +84,49 @@ namespace BranoVex
 			}
 			database.AppInfo.ChosenLanguage = language;
 			config.StoreCurrentAppInfo(database.AppInfo);
+			AutoTranslate.TriggerTranslateAll(Resources.FindObjectsOfTypeAll<AutoTranslate>());
+			return true;
+		}
+
+		/// <summary>
+		/// Fetches newer strings from the Zallezo server (ZallezoHost) and translates every AutoTranslate again
+		/// </summary>
+		/// <returns>false if the request or its answer failed; the strings are then unchanged</returns>
+		public static bool Update()
+		{
+			if (!IsInitialized())
+			{
+				return false;
+			}
+			ALSettings settings = config.Settings;
+			List<string> query = new List<string>();
+			if (settings.UpdateLanguages != null)
+			{
+				query.Add("languages=" + Uri.EscapeDataString(string.Join(",", settings.UpdateLanguages)));
+			}
+			if (settings.UpdateGroups != null)
+			{
+				query.Add("groups=" + Uri.EscapeDataString(string.Join(",", settings.UpdateGroups)));
+			}
+			string url = settings.Host + "/" + database.AppInfo.AppId + (query.Count > 0 ? "?" + string.Join("&", query) : "");
+
+			try
+			{
+				using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromMilliseconds(settings.TimeOutForRequest) })
+				using (HttpResponseMessage response = client.GetAsync(url).GetAwaiter().GetResult())
+				{
+					response.EnsureSuccessStatusCode();
+					if (!database.parseResponse(response.Content.ReadAsStream(), config))
+					{
+						return false;
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				ALLog.Error("Update from {0} failed: {1}", url, e.Message);
+				return false;
+			}
 			AutoTranslate.TriggerTranslateAll(Resources.FindObjectsOfTypeAll<AutoTranslate>());
 			return true;
 		}

@@ -13,7 +13,7 @@ using Xunit;
 namespace Zallezo.Tests
 {
     /// <summary>Zallezo and AutoTranslate as the example joins them, on the example's Resources, a fresh persistentDataPath each.</summary>
-    public class ZallezoTests : IDisposable
+    public partial class ZallezoTests : IDisposable
     {
         private readonly StringWriter log = new StringWriter();
 
