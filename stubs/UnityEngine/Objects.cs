@@ -43,8 +43,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return this; } }
 
-        public bool activeSelf { get { return active; } }
-
         public T AddComponent<T>() where T : Component
         {
             T component = (T)Activator.CreateInstance(typeof(T), true);
@@ -109,11 +107,7 @@ namespace UnityEngine
         public Transform parent { get; set; }
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         private bool awake;
 

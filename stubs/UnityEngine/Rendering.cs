@@ -72,7 +72,7 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         public static Camera main { get; } = new Camera();
 
@@ -83,7 +83,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
     }
 
-    public class Canvas : Behaviour
+    public class Canvas : Component
     {
         public RenderMode renderMode { get; set; }
 
