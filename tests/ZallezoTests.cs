@@ -41,7 +41,7 @@ namespace Zallezo.Tests
 
         internal static Text AddText(string id, string text)
         {
-            GameObject go = new GameObject(id ?? "text");
+            GameObject go = new GameObject(id);
             go.SetActive(false);
             Text uiText = go.AddComponent<Text>();
             uiText.text = text;
