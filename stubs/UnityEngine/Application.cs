@@ -32,7 +32,7 @@ namespace UnityEngine
         /// <summary>~/.config/unity3d/[program name], the same between runs; a test may point it elsewhere.</summary>
         public static string persistentDataPath
         {
-            get { return dataPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", identifier); }
+            get { return dataPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", identifier); }
             set { dataPath = value; }
         }
 
