@@ -36,6 +36,11 @@ PrintTexts();
 
 for (int i = 0; i < commands.Count; i++)
 {
+    if ((commands[i] == "language" || commands[i] == "count") && i + 1 == commands.Count)
+    {
+        Console.WriteLine("Missing value after: " + commands[i]);
+        break;
+    }
     switch (commands[i])
     {
         case "language":

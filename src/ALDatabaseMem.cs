@@ -94,6 +94,10 @@ namespace BranoVex
 		{
 		}
 
+		public void RollbackTransaction ()
+		{
+		}
+
 		public void Open ()
 		{
 		}

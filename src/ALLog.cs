@@ -157,7 +157,7 @@ namespace BranoVex
 				{
 					Printer.V(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}
@@ -171,7 +171,7 @@ namespace BranoVex
 				{
 					Printer.D(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}
@@ -185,7 +185,7 @@ namespace BranoVex
 				{
 					Printer.I(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}
@@ -199,7 +199,7 @@ namespace BranoVex
 				{
 					Printer.W(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}
@@ -213,7 +213,7 @@ namespace BranoVex
 				{
 					Printer.E(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}
@@ -227,7 +227,7 @@ namespace BranoVex
 				{
 					Printer.A(LOGTAG, parameters.Length == 0 ? message : string.Format(message, parameters));
 				}catch(Exception){
-					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, Array.ConvertAll( parameters, x => x.ToString())));
+					Printer.E(LOGTAG, string.Format(formatErrorMessage, message, string.Join(", ", parameters)));
                 }
 			}
 		}

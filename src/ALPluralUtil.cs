@@ -232,6 +232,7 @@ namespace BranoVex
 				return PluralRule.One;
 			case 2:
 				return PluralRule.Two;
+			case 0:
 			case 3:
 			case 4:
 			case 5:
@@ -316,7 +317,7 @@ namespace BranoVex
 				return PluralRule.One;
 			if (tempMod10 == 1 && tempMod100 != 11)
 				return PluralRule.One;
-			return PluralRule.Many;
+			return PluralRule.Other;
 		}
 		
 		/**
@@ -407,7 +408,7 @@ namespace BranoVex
 			case 1:
 				return PluralRule.One;
 			default:
-				if (tempModHundred > 1 && tempModHundred <= 19)
+				if (tempModHundred >= 1 && tempModHundred <= 19)
 					return PluralRule.Few;
 				break;
 			}

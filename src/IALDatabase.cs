@@ -20,6 +20,8 @@ namespace BranoVex
 
 		void CommitTransaction();
 
+		void RollbackTransaction();
+
 		void Open();
 
 		void Close();

@@ -288,6 +288,7 @@ namespace BranoVex {
 																try {
 																	lock (langDB) {
 																		langDB.BeginTransaction ();
+																		try {
 																		langDB.CreateOrUpdateGroup (group, serverGroupVersion);
 
 																		// start of entries object
@@ -334,6 +335,10 @@ namespace BranoVex {
 																			}
 																		}
 																		langDB.CommitTransaction ();
+																		} catch {
+																			langDB.RollbackTransaction ();
+																			throw;
+																		}
 																	}
 																} catch (System.IO.IOException ioexc) {
 																	ALLog.Debug ("Error 119 - Error parsing entries. Error: {0}", ioexc, ioexc);
@@ -506,6 +511,7 @@ namespace BranoVex {
 			if (connection.State != System.Data.ConnectionState.Open) {
 				ALLog.Error ("Error - Database not open (GetEntryIDList).");
 
+				cmd.Dispose ();
 				return null;
 			}
 			bool reading = false;
@@ -543,6 +549,7 @@ namespace BranoVex {
 			Open ();
 			if (connection.State != System.Data.ConnectionState.Open) {
 				ALLog.Error ("Error - Database not open (GetGroupNameList).");
+				cmd.Dispose ();
 				return null;
 			}
 			bool reading = false;
@@ -752,15 +759,23 @@ namespace BranoVex {
 			}
 
 			try {
-				transaction.Commit ();
+				transaction?.Commit ();
 			} catch (Exception e) {
 				transaction.Rollback ();
 				ALLog.Error ("Error 145 - Could not COMMIT transaction. Error: {0}", e.Message, e);
 			} finally {
-				transaction.Dispose ();
+				transaction?.Dispose ();
 				transaction = null;
 				connection.Close ();
 			}
+		}
+
+		public void RollbackTransaction () {
+			ALLog.Debug ("RollbackTransaction");
+			transaction?.Rollback ();
+			transaction?.Dispose ();
+			transaction = null;
+			connection.Close ();
 		}
 
 		public void Open () {

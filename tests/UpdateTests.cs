@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -64,6 +65,26 @@ namespace Zallezo.Tests
             Assert.True(BranoVex.Zallezo.SetLanguage("fr"));
             Assert.Equal("Bienvenue", BranoVex.Zallezo.GetString("title", "Hello"));
             Assert.Equal("One apple", BranoVex.Zallezo.GetQuantityString("apples", 1, "x"));
+        }
+
+        [Fact]
+        public void MalformedEntriesAreRolledBackAndALaterUpdateWrites()
+        {
+            string app = Path.Combine(AppContext.BaseDirectory, "app.json");
+            string broken = Path.Combine(Application.persistentDataPath, "broken.json");
+            File.WriteAllText(broken, File.ReadAllText(app).Replace("{ \"v\": \"Start game\" }", "\"broken\""));
+            int port = FreePort();
+            Start("en-US", "ZallezoHost=http://localhost:" + port);
+            using (ZallezoServer.Server.Start(port, broken))
+            {
+                Assert.False(BranoVex.Zallezo.Update());
+                Assert.Equal("Welcome", BranoVex.Zallezo.GetString("title", "Hello"));
+            }
+            using (ZallezoServer.Server.Start(port, app))
+                Assert.True(BranoVex.Zallezo.Update());
+
+            Start("en-US");
+            Assert.Equal("Welcome back", BranoVex.Zallezo.GetString("title", "Hello"));
         }
 
         [Fact]

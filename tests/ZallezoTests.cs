@@ -79,6 +79,8 @@ namespace Zallezo.Tests
             Assert.Equal("apples[other]", ALPluralUtil.KeyForQuantity("apples", 100, "ar"));
             Assert.Equal("apples[few]", ALPluralUtil.KeyForQuantity("apples", 22, "pl"));
             Assert.Equal("apples[many]", ALPluralUtil.KeyForQuantity("apples", 12, "pl"));
+            Assert.Equal("apples[other]", ALPluralUtil.KeyForQuantity("apples", 0, "he"));
+            Assert.Equal("apples[other]", ALPluralUtil.KeyForQuantity("apples", 5, "lv"));
         }
 
         [Fact]
@@ -108,6 +110,19 @@ namespace Zallezo.Tests
 
             Assert.Equal("Welcome", BranoVex.Zallezo.GetString("title", "Hello"));
             Assert.Contains("Stored: other-app", log.ToString());
+        }
+
+        [Fact]
+        public void DraftModeTurnedOffIsStoredOff()
+        {
+            IALConfig config = new ALConfigUnity(new Dictionary<string, string>());
+            config.SetDelegate<ALConfigUnity.ExecuteOnMainthreadDelegateType>(action => action());
+            ALAppInfo info = new ALAppInfo { AppId = "example-app", DraftModeEnabled = true, DraftModeActive = true };
+            config.StoreCurrentAppInfo(info);
+            info.DraftModeActive = false;
+            config.StoreCurrentAppInfo(info);
+
+            Assert.False(config.LoadCurrentAppInfo(new ALAppInfo { AppId = "example-app" }).DraftModeActive);
         }
 
         [Fact]
@@ -143,6 +158,14 @@ namespace Zallezo.Tests
             input.AddComponent<InputField>().textComponent = inputText.AddComponent<Text>();
             GameObject mesh = new GameObject("Mesh");
             mesh.AddComponent<TextMesh>();
+            GameObject[] items = { new GameObject("Item"), new GameObject("Item") };
+            foreach (GameObject item in items)
+            {
+                item.transform.parent = label.transform;
+                item.AddComponent<Text>();
+            }
+            GameObject prefab = new GameObject("Prefab") { scene = default };
+            prefab.AddComponent<Text>();
 
             AutoTranslate.AddAutoTranslateToAll();
 
@@ -150,6 +173,8 @@ namespace Zallezo.Tests
             Assert.NotNull(mesh.GetComponent<AutoTranslate>());
             Assert.Null(hidden.GetComponent<AutoTranslate>());
             Assert.Null(inputText.GetComponent<AutoTranslate>());
+            Assert.NotEqual(items[0].GetComponent<AutoTranslate>().Zallezo_ID, items[1].GetComponent<AutoTranslate>().Zallezo_ID);
+            Assert.Null(prefab.GetComponent<AutoTranslate>());
             Assert.False(AutoTranslate.AddAutoTranslateValidation(inputText));
             Assert.True(AutoTranslate.AddAutoTranslateValidation(mesh));
 

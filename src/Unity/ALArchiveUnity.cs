@@ -276,7 +276,7 @@ namespace BranoVex.Unity
                             break;
                         case 'x': // extra header info
                             ALLog.Debug("Type : headerblock");
-                            blocks += 1;
+                            blocks += (int)Math.Ceiling(this.SizeForFile(tarStream, offset) / (double)ALTAR_BLOCK_SIZE);
                             break;
                         /* Non-file items not supported */
                         case '1':
@@ -390,9 +390,9 @@ namespace BranoVex.Unity
                 System.IO.File.Delete(destPath);
             }
 
-            System.IO.Stream destFileStream = System.IO.File.Create(destPath);
-            System.IO.Stream gzStream = File.OpenRead(filePath);
-            Stream gunzipStream = new GZipStream(gzStream, CompressionMode.Decompress, true);
+            using System.IO.Stream destFileStream = System.IO.File.Create(destPath);
+            using System.IO.Stream gzStream = File.OpenRead(filePath);
+            using Stream gunzipStream = new GZipStream(gzStream, CompressionMode.Decompress, true);
 
             int FILE_BLOCK_SIZE = 2048;
             byte[] uzbuffer = new byte[FILE_BLOCK_SIZE];
@@ -402,8 +402,6 @@ namespace BranoVex.Unity
             {
                 destFileStream.Write(uzbuffer, 0, bytesRead);
             }
-            gzStream.Close();
-            destFileStream.Close();
         }
 
         void ExtractFileData(Stream tarStream, int location, int length, string path)

@@ -64,7 +64,7 @@ namespace BranoVex.Unity
 				var resourcesPath = Path.Combine(ZALLEZO_RESOURCE_DATA_SUBDIR, settingsFileName);
 				var appInfoFile = Path.Combine(resourcesPath, ZALLEZO_APPINFO_NAME);
 				TextAsset appInfoFromResources = Resources.Load<TextAsset>(appInfoFile);
-				string readInfoData = appInfoFromResources.text;
+				string readInfoData = appInfoFromResources?.text;
 
                 if (appInfoFromResources == null) {
 					ALLog.Debug("Couldn't load appInfo from Resources {0}", appInfoFile);

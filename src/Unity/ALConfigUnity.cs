@@ -247,7 +247,7 @@ namespace BranoVex.Unity
             try
             {
                 String lastMAU = PlayerPrefs.GetString(APPINFO_KEY_LAST_MAU);
-                if (lastMAU != null)
+                if (!string.IsNullOrEmpty(lastMAU))
                 {
                     info.LastMAU = Int64.Parse(lastMAU);
                 }
@@ -292,8 +292,7 @@ namespace BranoVex.Unity
                 if (info.FirstSuccesfulLocalizeCall)
                     PlayerPrefs.SetInt(APPINFO_KEY_FIRSTSUCCESS, (info.FirstSuccesfulLocalizeCall) ? 1 : 0);
 
-                if (info.DraftModeActive)
-                    PlayerPrefs.SetInt(APPINFO_KEY_DRAFTMODEACTIVE, (info.DraftModeActive) ? 1 : 0);
+                PlayerPrefs.SetInt(APPINFO_KEY_DRAFTMODEACTIVE, (info.DraftModeActive) ? 1 : 0);
             };
 
             ExecuteOnMainThread(action);

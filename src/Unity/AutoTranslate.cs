@@ -94,12 +94,12 @@ namespace BranoVex.Unity
 
 				for (int i = 0; i < corners.Length; i++)
 				{
-					if (maxDimensions.Equals(Vector3.zero))
+					if (i == 0)
 						maxDimensions = corners[i];
 					else
 						maxDimensions = Vector3.Max(maxDimensions, corners[i]);
 
-					if (minDimensions.Equals(Vector3.zero))
+					if (i == 0)
 						minDimensions = corners[i];
 					else
 						minDimensions = Vector3.Min(minDimensions, corners[i]);
@@ -225,6 +225,8 @@ namespace BranoVex.Unity
 			return new string(src, 0, dstIdx);
 		}
 
+		static Int64 lastTimestamp;
+
 		static string GetUniqueName(GameObject go)
 		{
 			Transform xForm = go.transform;
@@ -237,7 +239,9 @@ namespace BranoVex.Unity
 			}
 
 			// Get timestamp_msec
-			Int64 retval = Convert.ToInt64(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds);
+			// past the last one, so that two names given within the same millisecond differ
+			Int64 retval = Math.Max(Convert.ToInt64(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds), lastTimestamp + 1);
+			lastTimestamp = retval;
 			var uniqueName = SceneManager.GetActiveScene().name + "." + path + "." + retval;
 
 			uniqueName = TrimAllWithInplaceCharArray(uniqueName);
@@ -255,7 +259,8 @@ namespace BranoVex.Unity
 				// (flags taken from editor utility sample code)
 				if (uiText.hideFlags == HideFlags.HideAndDontSave
 					|| uiText.hideFlags == HideFlags.HideInHierarchy
-					|| uiText.hideFlags == HideFlags.NotEditable)
+					|| uiText.hideFlags == HideFlags.NotEditable
+					|| !uiText.gameObject.scene.IsValid())
 					continue;
 
 				// Skip InputField texts
@@ -274,7 +279,8 @@ namespace BranoVex.Unity
 			{
 				if (textMesh.hideFlags == HideFlags.HideAndDontSave
 				    || textMesh.hideFlags == HideFlags.HideInHierarchy
-				    || textMesh.hideFlags == HideFlags.NotEditable)
+				    || textMesh.hideFlags == HideFlags.NotEditable
+				    || !textMesh.gameObject.scene.IsValid())
 					continue;
 
 				AddAutoTranslate(textMesh.gameObject);
@@ -288,7 +294,8 @@ namespace BranoVex.Unity
 			{
 				if (autoTranslate.hideFlags == HideFlags.HideAndDontSave
 					|| autoTranslate.hideFlags == HideFlags.HideInHierarchy
-					|| autoTranslate.hideFlags == HideFlags.NotEditable)
+					|| autoTranslate.hideFlags == HideFlags.NotEditable
+					|| !autoTranslate.gameObject.scene.IsValid())
 					continue;
 
 				GameObject.DestroyImmediate(autoTranslate);

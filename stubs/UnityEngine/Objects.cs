@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -40,6 +41,9 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
+
+        /// <summary>The active scene; a prefab asset has none (default), which a test may set.</summary>
+        public Scene scene { get; set; } = SceneManager.GetActiveScene();
 
         public GameObject gameObject { get { return this; } }
 
