@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.IO.Compression;
-using BranoVex.IO.Compression;
 using UnityEngine;
 
 namespace BranoVex.Unity

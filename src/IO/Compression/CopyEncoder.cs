@@ -1,11 +1,11 @@
 using System.Runtime;
 using System;
 
-// / <summary>
-// / CopyEncoder works like a "dummy encoder", it just copies the block as is (without any compression)
-// / </summary>
 namespace BranoVex.IO.Compression
 {
+	/// <summary>
+	/// CopyEncoder works like a "dummy encoder", it just copies the block as is (without any compression)
+	/// </summary>
 	internal class CopyEncoder
 	{
 		// we have to reserve space for 5 bytes for remaining empty space in buffer, when block is not the last block
@@ -23,9 +23,9 @@ namespace BranoVex.IO.Compression
 			{
 				postedLen = Math.Min(input.Count,
 				                     (output.FreeBytes - PaddingSize - output.BitsInBuffer));
-				if (postedLen > CopyEncoder.MaxUncompressedBlockSize - 5)
+				if (postedLen > CopyEncoder.MaxUncompressedBlockSize - PaddingSize)
 				{
-					postedLen = CopyEncoder.MaxUncompressedBlockSize - 5;
+					postedLen = CopyEncoder.MaxUncompressedBlockSize - PaddingSize;
 				}
 
 			}
