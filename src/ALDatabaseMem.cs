@@ -79,7 +79,7 @@ namespace BranoVex
 			return -1;
 		}
 		
-		public BranoVex.ALLanguageEntry EntryForKey(string key)
+		public ALLanguageEntry EntryForKey(string key)
 		{
 			ALLanguageEntry toReturn = null;
 			languageEntries.TryGetValue(key, out toReturn);

@@ -543,7 +543,7 @@ namespace BranoVex
 		
 		public static PluralRule PluralRuleForQuantity (int quantity, string languageCode)
 		{
-			PluralRule rule = PluralRule.Other;
+			PluralRule rule;
 			
 			if (languageCode.StartsWith("ar")) { // handles ar,  ar-SA, ar-TN
 				rule = ALArabicPluralRuleForQuantity (quantity);
@@ -622,8 +622,7 @@ namespace BranoVex
 		
 		public static string KeyForQuantity (string id, int quantity, string languageCode)
 		{
-			string key = id + PluralRuleForQuantity(quantity, languageCode).ToString();
-			return key;
+			return id + PluralRuleForQuantity(quantity, languageCode).ToString();
 		}
 	}
 }

@@ -496,7 +496,7 @@ namespace BranoVex {
 			System.Data.IDbDataParameter param = cmd.CreateParameter ();
 			param.ParameterName = name;
 			param.Value = value;
-			cmd.Parameters.Add ((object)param);
+			cmd.Parameters.Add (param);
 		}
 
 		public string [] GetEntryIDList () {

@@ -20,7 +20,7 @@ namespace BranoVex.Unity
         private const string ZALLEZO_DIR_NAME = "Zallezo";
         private const string ZALLEZO_APPINFO_NAME = "app.zallezo";
         private const string ZALLEZO_RESOURCE_DATA_SUBDIR = "Data";
-        public ALArchiveUnity() : base()
+        public ALArchiveUnity()
         {
          
             
@@ -33,14 +33,11 @@ namespace BranoVex.Unity
         /// <returns>an ALAppInfo instance containing infos from file or given info</returns>
         public ALAppInfo LoadAppInfo(string dataDir, string settingsFilePath, string settingsFileName, ALAppInfo info = null)
         {
-            String content = String.Empty;
             string fn = System.IO.Path.Combine(System.IO.Path.Combine(dataDir, ZALLEZO_DIR_NAME), ZALLEZO_APPINFO_NAME);
 
-            content = System.IO.File.ReadAllText(fn);
+            String content = System.IO.File.ReadAllText(fn);
 
-            info = loadAppInfoFromString(content, info);
-
-            return info;
+            return loadAppInfoFromString(content, info);
         }
         /// <summary>
         /// Converts an Json String into an ALAppInfo object, overrides the give object if it exist and has the same AppId
@@ -78,7 +75,7 @@ namespace BranoVex.Unity
         /// <returns>The desired database dir full path, or null in case of an Error</returns>
         public string GetDatabaseDir(string dataDir, string appId)
         {
-            return System.IO.Path.Combine(System.IO.Path.Combine(dataDir, ZALLEZO_DIR_NAME), appId); ;
+            return System.IO.Path.Combine(System.IO.Path.Combine(dataDir, ZALLEZO_DIR_NAME), appId);
         }
         /// <summary>
         /// Extracts the settings archive from the resources into the Zallezo dir under [dataDir]
@@ -319,10 +316,7 @@ namespace BranoVex.Unity
             int iEnd = 0;
             for (iEnd = 0; iEnd < nameBuf.Length && nameBuf[iEnd] != 0x00; iEnd++) ;
 
-            Encoding encoding = Encoding.UTF8;
-            string retVal = encoding.GetString(nameBuf, 0, iEnd);
-
-            return retVal;
+            return Encoding.UTF8.GetString(nameBuf, 0, iEnd);
         }
 
         /// <summary>
@@ -363,8 +357,7 @@ namespace BranoVex.Unity
                     int len = Math.Min(FILE_BLOCK_SIZE, length);
 
                     buffer = new byte[len];
-                    int bytesRead = 0;
-                    bytesRead = tarStream.Read(buffer, 0, len);
+                    int bytesRead = tarStream.Read(buffer, 0, len);
                     fileStream.Write(buffer, 0, bytesRead);
 
                     location += bytesRead;
@@ -430,8 +423,7 @@ namespace BranoVex.Unity
                 {
                     int len = Math.Min(FILE_BLOCK_SIZE, length);
 
-                    int bytesRead = 0;
-                    bytesRead = tarStream.Read(buffer, 0, len);
+                    int bytesRead = tarStream.Read(buffer, 0, len);
                     int bytesReadUZ = decompressionStream.Read(uzbuffer, 0, len);
                     while (bytesReadUZ > 0)
                     {

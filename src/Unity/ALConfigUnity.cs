@@ -29,7 +29,7 @@ namespace BranoVex.Unity
 
         private IALArchive archive;
 
-        private IALDBFactory aldbFactory = default(IALDBFactory);
+        private IALDBFactory aldbFactory;
 
 
         Dictionary<Type, object> map = new Dictionary<Type, object>();
@@ -107,15 +107,15 @@ namespace BranoVex.Unity
             if (Application.platform == RuntimePlatform.WebGLPlayer || settings.UseMemDB )
             {
                 ALLog.Info("Using In-Memory DB.");
-                this.archive = new global::BranoVex.Unity.ALArchiveUnityMemDB();
-                this.aldbFactory = new global::BranoVex.ALDBFactoryMem();
+                this.archive = new ALArchiveUnityMemDB();
+                this.aldbFactory = new ALDBFactoryMem();
 
             }
             else
             {
                 ALLog.Info("Using Sqlite DB.");
-				this.archive = new global::BranoVex.Unity.ALArchiveUnity();
-                this.aldbFactory = new global::BranoVex.ALDBFactorySQLite();
+				this.archive = new ALArchiveUnity();
+                this.aldbFactory = new ALDBFactorySQLite();
             }
 
         }
@@ -205,7 +205,7 @@ namespace BranoVex.Unity
             {
                 return (T)Convert.ChangeType(retVal, t);
             }
-            return (T)((object)null);
+            return default(T);
         }
 
         void IALConfig.SetDelegate<T>(T delegateImpl)
@@ -241,8 +241,8 @@ namespace BranoVex.Unity
             info.AppId = checkAppId;
             info.BaseLanguage = PlayerPrefs.GetString(APPINFO_KEY_BASELANGUAGE);
             info.AppVersion = PlayerPrefs.GetInt(APPINFO_KEY_VERSION);
-            info.CollectMissingEnabled = (PlayerPrefs.GetInt(APPINFO_KEY_COLLECTMISSING) == 1) ? true : false;
-            info.DraftModeEnabled = (PlayerPrefs.GetInt(APPINFO_KEY_DRAFTMODE) == 1) ? true : false;
+            info.CollectMissingEnabled = PlayerPrefs.GetInt(APPINFO_KEY_COLLECTMISSING) == 1;
+            info.DraftModeEnabled = PlayerPrefs.GetInt(APPINFO_KEY_DRAFTMODE) == 1;
             info.ChosenLanguage = PlayerPrefs.GetString(APPINFO_KEY_LANGUAGE);
             try
             {
@@ -257,8 +257,8 @@ namespace BranoVex.Unity
                 ALLog.Error("Could not parse app info value!");
                 ALLog.Debug("Error : {0} for value {1}", e, PlayerPrefs.GetString(APPINFO_KEY_LAST_MAU));
             }
-            info.FirstSuccesfulLocalizeCall = (PlayerPrefs.GetInt(APPINFO_KEY_FIRSTSUCCESS, 0) == 1) ? true : false;
-            info.DraftModeActive = (PlayerPrefs.GetInt(APPINFO_KEY_DRAFTMODEACTIVE, 0) == 1) ? true : false;
+            info.FirstSuccesfulLocalizeCall = PlayerPrefs.GetInt(APPINFO_KEY_FIRSTSUCCESS, 0) == 1;
+            info.DraftModeActive = PlayerPrefs.GetInt(APPINFO_KEY_DRAFTMODEACTIVE, 0) == 1;
             ALLog.Debug("ALConfig LoadAppInfo result " + info.ToString());
             return info;
 

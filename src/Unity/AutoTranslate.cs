@@ -155,7 +155,7 @@ namespace BranoVex.Unity
 
 		static Vector2 WorldToGUIPoint(Vector3 world)
 		{
-			Vector2 screenPoint = (Vector2)Camera.main.WorldToScreenPoint(world);
+			Vector2 screenPoint = Camera.main.WorldToScreenPoint(world);
 			screenPoint.y = Screen.height - screenPoint.y;
 			return screenPoint;
 		}
@@ -311,7 +311,7 @@ namespace BranoVex.Unity
 
 			var autoTranslate = go.AddComponent<AutoTranslate>();
 
-			autoTranslate.Zallezo_ID = GetUniqueName(go.gameObject);
+			autoTranslate.Zallezo_ID = GetUniqueName(go);
 		}
 
 		public static bool AddAutoTranslateValidation(UnityEngine.Object o)
