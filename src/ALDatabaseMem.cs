@@ -25,33 +25,33 @@ namespace BranoVex
 		
 		public void CreateOrUpdateEntry (string key, string value, string draft)
 		{
-			ALLanguageEntry se = null;
-			languageEntries.TryGetValue(key, out se);
+			ALLanguageEntry entry = null;
+			languageEntries.TryGetValue(key, out entry);
 			 
-			if (se==null)
+			if (entry==null)
 			{
-				se = new ALLanguageEntry(key,value,draft);
-				languageEntries.Add(key,se);
+				entry = new ALLanguageEntry(key,value,draft);
+				languageEntries.Add(key,entry);
 			}
 			else
 			{
 				if (value!=null && value.Length>0)
 				{
-					se.Value = value;
+					entry.Value = value;
 				}
 				else
 				{
-					se.Value=null;
+					entry.Value=null;
 				}
 	
 				 
 				if (draft!=null && draft.Length>0)
 				{
-					se.Draft = draft;
+					entry.Draft = draft;
 				}
 				else
 				{
-					se.Draft = null;
+					entry.Draft = null;
 				}
 			}
 		}

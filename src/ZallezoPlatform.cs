@@ -133,8 +133,8 @@ namespace BranoVex {
 						long parsedEntries = 0;
 						try {
 							int version = -1;
-							bool baselanguage = false;
-							bool switches = false, parseBaseLanguage = false;
+							bool baseLanguageRead = false;
+							bool versionRead = false, parseBaseLanguage = false;
 							jsonReader.Read ();
 							if (jsonReader.TokenType != JsonToken.StartObject) {
 								throw new System.IO.IOException ("Expected start of response object!");
@@ -148,7 +148,7 @@ namespace BranoVex {
 									case "__v":
 										try {
 											version = (int)jsonReader.ReadAsInt32 ();
-											switches = true;
+											versionRead = true;
 											if (appInfo.AppVersion < version) {
 												// only store current version if the response we got is actually newer
 												parseBaseLanguage = true;
@@ -162,13 +162,13 @@ namespace BranoVex {
 										}
 										break;
 									case "baseLanguage":
-										if (!switches) {
+										if (!versionRead) {
 											throw new System.IO.IOException ("Trying to parse app data/fields without reading version!");
 										}
 										if (parseBaseLanguage) {
 											try {
 												appInfo.BaseLanguage = jsonReader.ReadAsString ();
-												baselanguage = true;
+												baseLanguageRead = true;
 											} catch (System.IO.IOException e) {
 												ALLog.Error ("Error 114 - Missing Baselanguage.", e);
 												return false;
@@ -178,13 +178,13 @@ namespace BranoVex {
 										}
 										break;
 									case "masterLanguage":
-										if (!switches) {
+										if (!versionRead) {
 											throw new System.IO.IOException ("Trying to parse app data/fields without reading version!");
 										}
-										if (parseBaseLanguage && baselanguage == false) {
+										if (parseBaseLanguage && !baseLanguageRead) {
 											try {
 												appInfo.BaseLanguage = jsonReader.ReadAsString ();
-												baselanguage = true;
+												baseLanguageRead = true;
 											} catch (System.IO.IOException e) {
 												ALLog.Error ("Error 115 - Missing Baselanguage.", e);
 												return false;
@@ -194,7 +194,7 @@ namespace BranoVex {
 										}
 										break;
 									case "collectMissingEnabled":
-										if (!switches) {
+										if (!versionRead) {
 											throw new System.IO.IOException ("Trying to parse app data/fields without reading version!");
 										}
 										if (parseBaseLanguage) {
@@ -209,7 +209,7 @@ namespace BranoVex {
 										}
 										break;
 									case "draftModeEnabled":
-										if (!switches) {
+										if (!versionRead) {
 											throw new System.IO.IOException ("Trying to parse app data/fields without reading version!");
 										}
 										if (parseBaseLanguage) {
@@ -224,7 +224,7 @@ namespace BranoVex {
 										}
 										break;
 									case "data":
-										if (!switches) {
+										if (!versionRead) {
 											throw new System.IO.IOException ("Trying to parse app data/fields without reading version!");
 										}
 
@@ -375,7 +375,7 @@ namespace BranoVex {
 								}
 
 							}
-							if (baselanguage == true) {
+							if (baseLanguageRead) {
 								GetDatabaseForLanguage (appInfo.BaseLanguage, true);
 							}
 

@@ -330,10 +330,10 @@ namespace BranoVex.Unity
 
             Encoding encoding = Encoding.UTF8;
             for (iEnd = 0; iEnd < buf.Length && buf[iEnd] != 0x00; iEnd++) ;
-            string sTmp = encoding.GetString(buf, 0, iEnd);
-            sTmp = sTmp.Trim();
+            string sizeText = encoding.GetString(buf, 0, iEnd);
+            sizeText = sizeText.Trim();
 
-            return Convert.ToInt32(sTmp, 8);
+            return Convert.ToInt32(sizeText, 8);
         }
 
         /* write the data contained in part of the app file for an specific path */
@@ -410,11 +410,11 @@ namespace BranoVex.Unity
             int FILE_BLOCK_SIZE = 2048;
             buffer = new byte[length];
             byte[] uzbuffer = new byte[FILE_BLOCK_SIZE];
-            MemoryStream m1 = null;
+            MemoryStream compressedStream = null;
             Stream decompressionStream = null;
             System.IO.Stream fileStream = System.IO.File.Create(path);
-            m1 = new MemoryStream(buffer);
-            decompressionStream = new GZipStream(m1, CompressionMode.Decompress, true);
+            compressedStream = new MemoryStream(buffer);
+            decompressionStream = new GZipStream(compressedStream, CompressionMode.Decompress, true);
             if (fileStream != null)
             {
 
@@ -434,7 +434,7 @@ namespace BranoVex.Unity
                     location += bytesRead;
                     length -= bytesRead;
                 }
-                m1.Dispose();
+                compressedStream.Dispose();
                 decompressionStream.Dispose();
                 fileStream.Dispose();
                 tarStream.Position = 0;

@@ -32,7 +32,7 @@ namespace BranoVex.Unity
         private IALDBFactory aldbFactory;
 
 
-        Dictionary<Type, object> map = new Dictionary<Type, object>();
+        Dictionary<Type, object> delegates = new Dictionary<Type, object>();
 
         public ALConfigUnity(Dictionary<string, string> settingsDict)
         {
@@ -64,11 +64,11 @@ namespace BranoVex.Unity
 
                         break;
                     case "ZallezoUpdateLanguages":
-                        string[] partsU = kvp.Value.Split(',');
-                        if (partsU.Length > 0)
+                        string[] languageParts = kvp.Value.Split(',');
+                        if (languageParts.Length > 0)
                         {
                             this.settings.UpdateLanguages = new List<String>();
-                            foreach (string p in partsU)
+                            foreach (string p in languageParts)
                             {
                                 this.settings.UpdateLanguages.Add(((IALConfig)this).ALDeviceUtil.GetZallezoIsoFormat(p.Trim()));
                             }
@@ -198,7 +198,7 @@ namespace BranoVex.Unity
             }
 
             object retVal = null;
-            map.TryGetValue(t, out retVal);
+            delegates.TryGetValue(t, out retVal);
 
 
             if (retVal != null)
@@ -215,7 +215,7 @@ namespace BranoVex.Unity
             {
                 throw new System.InvalidOperationException(t.Name + " is not a delegate type");
             }
-            map[t] = delegateImpl;
+            delegates[t] = delegateImpl;
 
         }
 

@@ -240,9 +240,9 @@ namespace BranoVex.Unity
 
 			// Get timestamp_msec
 			// past the last one, so that two names given within the same millisecond differ
-			Int64 retval = Math.Max(Convert.ToInt64(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds), lastTimestamp + 1);
-			lastTimestamp = retval;
-			var uniqueName = SceneManager.GetActiveScene().name + "." + path + "." + retval;
+			Int64 timestamp = Math.Max(Convert.ToInt64(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds), lastTimestamp + 1);
+			lastTimestamp = timestamp;
+			var uniqueName = SceneManager.GetActiveScene().name + "." + path + "." + timestamp;
 
 			uniqueName = TrimAllWithInplaceCharArray(uniqueName);
 
